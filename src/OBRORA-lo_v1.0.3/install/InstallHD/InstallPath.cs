@@ -302,6 +302,65 @@ namespace Installer
 		}
 
 		//
+		// Windows XP - Find Installation Partition
+		//
+		private bool Find_XP()
+		{
+			Int32 BufferLength = 1024;
+			Int32 NameLength = 64;
+			uint ReturnedLength = 0;
+			Boolean Found = false;
+
+			StringBuilder szVolumeName = new StringBuilder(BufferLength, BufferLength);
+			StringBuilder szLabel = new StringBuilder(NameLength, NameLength);
+			StringBuilder szFSName = new StringBuilder(NameLength, NameLength);
+			IntPtr HandleToVolume = FindFirstVolume(szVolumeName, (uint)BufferLength);
+
+			if (HandleToVolume.ToInt32() == INVALID_HANDLE_VALUE)
+			{
+				return (false);
+			}
+			do
+			{
+				if (GetVolumeInformation(szVolumeName.ToString(), szLabel, NameLength, (IntPtr)0, (IntPtr)0, (IntPtr)0, szFSName, NameLength) == 0)
+				{
+					continue;
+				}
+				LogFileMessage("Partition: " + szLabel.ToString());
+
+				DriveType VolumeType = GetDriveType(szVolumeName.ToString());
+
+				if (szLabel.ToString().Equals(m_VolumeLabel, System.StringComparison.CurrentCultureIgnoreCase) &&
+					((m_UsbInstall && (VolumeType == DriveType.Removable)) ||
+					(!m_UsbInstall && (VolumeType == DriveType.Fixed))))
+				{
+					// The volume's paths come back as a list of null terminated strings
+					string PathNames = new string('\0', BufferLength);
+					GetVolumePathNamesForVolumeNameW(szVolumeName.ToString(), PathNames, (uint)BufferLength, ref ReturnedLength);
+
+					m_InstallPathVolGuid = szVolumeName.ToString();
+					m_DriveLetterAssigned = (PathNames[1] == ':');
+					if (m_DriveLetterAssigned)
+					{
+						HPTOOLSVOLPATH = PathNames.Substring(0, PathNames.IndexOf('\0'));
+						LogFileMessage("Partition: " + szLabel.ToString() + " - Drive Letter");
+					}
+					else
+					{
+						HPTOOLSVOLPATH = "\\" + m_VolumeLabel + "_tempmount\\";
+						LogFileMessage("Partition: " + szLabel.ToString() + " - no Drive Letter");
+					}
+					Found = true;
+					break;
+				}
+			}
+			while (FindNextVolume(HandleToVolume, szVolumeName, (uint)BufferLength));
+
+			FindVolumeClose(HandleToVolume);
+			return (Found);
+		}
+
+		//
 		// Detect GPT Partitions
 		//
 		private Boolean DetectGPTPartitions(out UInt32 EspPartitionIndex)
@@ -949,7 +1008,7 @@ namespace Installer
 
 			LogFileMessage("InstallFiles()");
 
-			if (InstallMode.InstallMode_None == m_InstallMode)
+			if (InstallMode.InstallMode_NoFileCopy == m_InstallMode)
 			{
 				LogFileMessage("Installation Completed.");
 				return (true);
