@@ -886,7 +886,7 @@ namespace Installer
 			//
 			// Use ESP Partition
 			//
-			if (m_EnableEspInstall && (m_EspPartitionIndex != UInt32.MaxValue))
+			if (!m_UsbInstall && m_EnableEspInstall && (m_EspPartitionIndex != UInt32.MaxValue))
 			{
 				int DriveLetter = FindAvailableDriveLetter();
 				MountPoint = "" + (char)('A' + DriveLetter) + ":\\";
