@@ -85,7 +85,7 @@ namespace Installer.Tests
         // Whether every one of these payload files was copied to Folder (a path on the volume)
         public bool Copied(string Target, string[] Files)
         {
-            return (Files.All(Name => File.Exists(Path.Combine(this.Folder, Target + "\\" + Name))));
+            return (Files.All(Name => File.Exists(Path.Combine(Folder, Target + "\\" + Name))));
         }
 
         public void Dispose()
