@@ -17,7 +17,7 @@ namespace Installer.Tests
             Messages.Load(typeof(InstallPath).Assembly.GetManifestResourceStream("Installer.InstallerMessages.xml"));
 
             string Sources = File.ReadAllText(Path.Combine(Scratch.RepoRoot, "src/ProgramSource/Installer_VS2013/Program.cs")) +
-                File.ReadAllText(Path.Combine(Scratch.RepoRoot, "src/OBRORA-lo_v1.0.3/install/InstallHD/InstallPath.cs"));
+                File.ReadAllText(Path.Combine(Scratch.RepoRoot, "src/ProgramSource/Installer_VS2013/InstallPath.cs"));
             MatchCollection Tags = Regex.Matches(Sources, "LocalizedMessageDisplay\\(\"(\\w+)\"");
 
             Assert.NotEmpty(Tags);
