@@ -484,7 +484,7 @@ namespace Installer
 		{
 			Int32 DiskIndex = -1;
 			Int32 Partitions = -1;
-			String IntType;
+			String InterfaceType;
 
 			ManagementObjectSearcher objSearch = new ManagementObjectSearcher("Select * from Win32_DiskDrive");
 			ManagementObjectCollection queryCol = objSearch.Get();
@@ -494,9 +494,9 @@ namespace Installer
 			foreach (ManagementObject m_Mo in queryCol)
 			{
 				Prop = m_Mo.Properties;
-				IntType = Prop["InterfaceType"].Value.ToString();
+				InterfaceType = Prop["InterfaceType"].Value.ToString();
 
-				if (IntType.Equals("USB"))
+				if (InterfaceType.Equals("USB"))
 				{
 					DiskIndex = Convert.ToInt32(Prop["Index"].Value);
 					Partitions = Convert.ToInt32(Prop["Partitions"].Value);
@@ -519,14 +519,14 @@ namespace Installer
 			else
 			{
 				Int32 BufferLength = 1024;
-				Int32 NtfsNameLength = 64;
-				Int32 FatVolumeNameLength = 64;
+				Int32 LabelLength = 64;
+				Int32 FSNameLength = 64;
 				//
 				// Search for valid external fat partition
 				//
 				StringBuilder szVolumeName = new StringBuilder(BufferLength, BufferLength);
-				StringBuilder szFSName = new StringBuilder(NtfsNameLength, NtfsNameLength);
-				StringBuilder szFatVolumeName = new StringBuilder(FatVolumeNameLength, FatVolumeNameLength);
+				StringBuilder szLabel = new StringBuilder(LabelLength, LabelLength);
+				StringBuilder szFSName = new StringBuilder(FSNameLength, FSNameLength);
 				IntPtr HandleToVolume = FindFirstVolume(szVolumeName, (uint)BufferLength);
 
 				if (HandleToVolume.ToInt32() != INVALID_HANDLE_VALUE)
@@ -536,11 +536,11 @@ namespace Installer
 						//
 						// Detect FAT Partition
 						// 
-						if (GetVolumeInformation(szVolumeName.ToString(), szFSName, NtfsNameLength, (IntPtr)0, (IntPtr)0, (IntPtr)0, szFatVolumeName, FatVolumeNameLength) != 0)
+						if (GetVolumeInformation(szVolumeName.ToString(), szLabel, LabelLength, (IntPtr)0, (IntPtr)0, (IntPtr)0, szFSName, FSNameLength) != 0)
 						{
 							DriveType VolumeType = GetDriveType(szVolumeName.ToString());
 
-							if ((szFatVolumeName.ToString() == "FAT") || (szFatVolumeName.ToString() == "FAT32"))
+							if ((szFSName.ToString() == "FAT") || (szFSName.ToString() == "FAT32"))
 							{
 								if ((VolumeType == DriveType.Removable) && (SetVolumeLabel(szVolumeName.ToString(), m_VolumeLabel) == true))
 								{
