@@ -269,8 +269,8 @@ namespace Installer
 					DriveLetter = (Prop["DriveLetter"].Value == null) ? null : Prop["DriveLetter"].Value.ToString();
 
 					if ((PartName != null) && (PartName.Equals(m_VolumeLabel, System.StringComparison.CurrentCultureIgnoreCase)) &&
-						((m_UsbInstall && (System.Convert.ToInt32(Prop["DriveType"].Value) == 2)) ||
-						(!m_UsbInstall && (System.Convert.ToInt32(Prop["DriveType"].Value) == 3))))
+						((m_UsbInstall && (System.Convert.ToInt32(Prop["DriveType"].Value) == (int)DriveType.Removable)) ||
+						(!m_UsbInstall && (System.Convert.ToInt32(Prop["DriveType"].Value) == (int)DriveType.Fixed))))
 					{
 						if (DriveLetter == null)
 						{
@@ -322,7 +322,7 @@ namespace Installer
 			}
 			do
 			{
-				if (GetVolumeInformation(szVolumeName.ToString(), szLabel, NameLength, (IntPtr)0, (IntPtr)0, (IntPtr)0, szFSName, NameLength) == 0)
+				if (GetVolumeInformation(szVolumeName.ToString(), szLabel, NameLength, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, szFSName, NameLength) == 0)
 				{
 					continue;
 				}
@@ -536,7 +536,7 @@ namespace Installer
 						//
 						// Detect FAT Partition
 						// 
-						if (GetVolumeInformation(szVolumeName.ToString(), szLabel, LabelLength, (IntPtr)0, (IntPtr)0, (IntPtr)0, szFSName, FSNameLength) != 0)
+						if (GetVolumeInformation(szVolumeName.ToString(), szLabel, LabelLength, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, szFSName, FSNameLength) != 0)
 						{
 							DriveType VolumeType = GetDriveType(szVolumeName.ToString());
 
