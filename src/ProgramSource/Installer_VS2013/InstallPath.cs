@@ -138,11 +138,9 @@ namespace Installer
 		{
 			ManagementObjectSearcher objManagementObjSearcher;
 
-			string m_szPCID = string.Format("SELECT Value FROM HP_BIOSSetting WHERE Name = 'PCID'");
-
 			try
 			{
-				objManagementObjSearcher = new ManagementObjectSearcher(@"root\hp\instrumentedbios", m_szPCID);
+				objManagementObjSearcher = new ManagementObjectSearcher(@"root\hp\instrumentedbios", "SELECT Value FROM HP_BIOSSetting WHERE Name = 'PCID'");
 
 				foreach (ManagementObject mo in objManagementObjSearcher.Get())
 				{
@@ -621,8 +619,7 @@ namespace Installer
 			// Size in Mega bytes
 			UInt64 SizeMB;
 
-			Guid myGuid = System.Guid.NewGuid();
-			DiskPartFile = (myGuid.ToString()) + ".tmp";
+			DiskPartFile = Guid.NewGuid().ToString() + ".tmp";
 			VolumeMountPoint = "c:\\windows\\MellaDor\\" + Guid.NewGuid().ToString();
 			SizeMB = (m_PartitionSize / (1024 * 1024));
 
