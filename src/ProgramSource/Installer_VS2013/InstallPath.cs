@@ -165,34 +165,34 @@ namespace Installer
 			string szPCID;
 
 			// Default Size 2 GiB
-			UInt64 m_HPTOOLSPartitionSize = 2147483648;
+			UInt64 HPTOOLSPartitionSize = 2147483648;
 
 			UInt64[] HPToolsSize = new UInt64[5] { 104857600, 2147483648, 5368709120, 10737418240, 0 };
-			UInt64 HPToolsModified = m_HPTOOLSPartitionSize;
+			UInt64 HPToolsModified = HPTOOLSPartitionSize;
 
-			UInt16 m_ProductType;
-			UInt32 m_HPToolsSizeValue;
+			UInt16 ProductType;
+			UInt32 HPToolsSizeValue;
 			RegistryKey driverSvc;
 
 			if (GetPCIDString(out szPCID))
 			{
-				m_ProductType = Convert.ToUInt16(szPCID.Substring(0, 4), 16);
-				if ((m_ProductType != 0xa000) && (m_ProductType != 0xa100))
+				ProductType = Convert.ToUInt16(szPCID.Substring(0, 4), 16);
+				if ((ProductType != 0xa000) && (ProductType != 0xa100))
 				{
 					// An unknown PCID version, create default HP_TOOLS size.
 					LogFileMessage("Unknown PCID Version -- Create default HP_TOOLS partition size.");
 				}
 				else
 				{
-					m_HPToolsSizeValue = Convert.ToUInt32(szPCID.Substring(6, 2), 16) & 0x0f;
-					LogFileMessage("PCID HPToolsSizeValue: " + m_HPToolsSizeValue.ToString());
-					if (m_HPToolsSizeValue > 0x3)
+					HPToolsSizeValue = Convert.ToUInt32(szPCID.Substring(6, 2), 16) & 0x0f;
+					LogFileMessage("PCID HPToolsSizeValue: " + HPToolsSizeValue.ToString());
+					if (HPToolsSizeValue > 0x3)
 					{
 						LogFileMessage("Unknown HPTools Size Value, using default.");
 					}
 					else
 					{
-						HPToolsModified = HPToolsSize[m_HPToolsSizeValue];
+						HPToolsModified = HPToolsSize[HPToolsSizeValue];
 					}
 				}
 			}
@@ -255,10 +255,10 @@ namespace Installer
 				string PartName = null;
 				string DriveLetter = null;
 
-				foreach (ManagementObject m_Mo in queryCol)
+				foreach (ManagementObject mo in queryCol)
 				{
 					// Get Partition Properties
-					PropertyDataCollection Prop = m_Mo.Properties;
+					PropertyDataCollection Prop = mo.Properties;
 
 					if(Prop["Label"].Value != null)
 						LogFileMessage("Partition: " + Prop["Label"].Value.ToString());
@@ -275,7 +275,7 @@ namespace Installer
 							HPTOOLSVOLPATH = "\\" + m_VolumeLabel + "_tempmount\\";
 
 							LogFileMessage("Partition: " + Prop["Label"].Value.ToString() + " - no Drive Letter");
-							m_InstallPathVolGuid = m_Mo.Properties["DeviceID"].Value.ToString();
+							m_InstallPathVolGuid = mo.Properties["DeviceID"].Value.ToString();
 							m_DriveLetterAssigned = false;
 							return true;
 						}
@@ -285,7 +285,7 @@ namespace Installer
 							HPTOOLSVOLPATH = DriveLetter + "\\";
 
 							LogFileMessage("Partition: " + Prop["Label"].Value.ToString() + " - Drive Letter");
-							m_InstallPathVolGuid = m_Mo.Properties["DeviceID"].Value.ToString();
+							m_InstallPathVolGuid = mo.Properties["DeviceID"].Value.ToString();
 							m_DriveLetterAssigned = true;
 							return true;
 						}
@@ -373,9 +373,9 @@ namespace Installer
 
 			bool GptDisk = false;
 
-			foreach (ManagementObject m_Mo in queryCol)
+			foreach (ManagementObject mo in queryCol)
 			{
-				Prop = m_Mo.Properties;
+				Prop = mo.Properties;
 				PartType = Prop["Type"].Value.ToString();
 				PartitionIndex = Convert.ToUInt32(Prop["Index"].Value);
 				LogFileMessage("DetectGPTPartitions: Partition " + Convert.ToString(PartitionIndex + 1) + " is Type " + PartType);
@@ -414,9 +414,9 @@ namespace Installer
 
 			PropertyDataCollection Prop;
 
-			foreach (ManagementObject m_Mo in queryCol)
+			foreach (ManagementObject mo in queryCol)
 			{
-				Prop = m_Mo.Properties;
+				Prop = mo.Properties;
 				Partitions = Convert.ToUInt32(Prop["Partitions"].Value);
 				LogFileMessage("CreateInstallVolume(): Partition Count " + Convert.ToString(Partitions));
 				if (m_GptDiskDetected == false && Partitions >= 4)
@@ -489,9 +489,9 @@ namespace Installer
 
 			PropertyDataCollection Prop;
 
-			foreach (ManagementObject m_Mo in queryCol)
+			foreach (ManagementObject mo in queryCol)
 			{
-				Prop = m_Mo.Properties;
+				Prop = mo.Properties;
 				InterfaceType = Prop["InterfaceType"].Value.ToString();
 
 				if (InterfaceType.Equals("USB"))
@@ -571,9 +571,9 @@ namespace Installer
 			UInt64 StartingOffset;
 			UInt64 PartitionSize;
 
-			foreach (ManagementObject m_Mo in queryCol)
+			foreach (ManagementObject mo in queryCol)
 			{
-				Prop = m_Mo.Properties;
+				Prop = mo.Properties;
 				StartingOffset = Convert.ToUInt64(Prop["StartingOffset"].Value);
 				PartitionSize = Convert.ToUInt64(Prop["Size"].Value);
 				//
@@ -787,10 +787,10 @@ namespace Installer
 			int Index = -1;
 			UInt64 LargestPartition = 0;
 
-			foreach (ManagementObject m_Mo in queryCol)
+			foreach (ManagementObject mo in queryCol)
 			{
 				// Get Partition Properties
-				Prop = m_Mo.Properties;
+				Prop = mo.Properties;
 				PartType = Prop["Type"].Value.ToString();
 				PartSize = Convert.ToUInt64(Prop["Size"].Value);
 				PartitionIndex = Convert.ToUInt32(Prop["Index"].Value);
@@ -1256,14 +1256,14 @@ namespace Installer
 
 		public DialogResult LocalizedMessageDisplay(string MessageTag, MessageBoxButtons Buttons)
 		{
-			string InstalogStrWithIso = CultureInfo.CurrentUICulture.Name.ToLower();
+			string UICultureName = CultureInfo.CurrentUICulture.Name.ToLower();
 
 			if (!m_SilentMode)
 			{
 				XmlDocument xmlDoc, XmlDocLang;
 				XmlNodeList XmlNodeLang, XmlStringList;
 				// Get the language node with the language identifier
-				String LangSearchString = GetLanguageIdentifier(InstalogStrWithIso);
+				String LangSearchString = GetLanguageIdentifier(UICultureName);
 
 				//
 				// Build XML Doc For This Local Language
