@@ -90,33 +90,33 @@ namespace Installer
                 }
             }
             
-            InstallPath regPath = new InstallPath("HP_TOOLS", AssignDriveLetter, UsbInstall, Silent, InstallOption, PartitionSize,EnableEspInstall);
+            InstallPath installPath = new InstallPath("HP_TOOLS", AssignDriveLetter, UsbInstall, Silent, InstallOption, PartitionSize,EnableEspInstall);
 
             // Look for the IXVEVO Tools partition
-            if (!regPath.FindInstallPartition())
+            if (!installPath.FindInstallPartition())
             {
                 DialogResult Response;
 
                 if (UsbInstall)
-                    Response = regPath.LocalizedMessageDisplay("strUSBInstall", MessageBoxButtons.YesNo);
+                    Response = installPath.LocalizedMessageDisplay("strUSBInstall", MessageBoxButtons.YesNo);
                 else
-                    Response = regPath.LocalizedMessageDisplay("strHDDInstall", MessageBoxButtons.YesNo);
+                    Response = installPath.LocalizedMessageDisplay("strHDDInstall", MessageBoxButtons.YesNo);
 
                 if (Response == DialogResult.No)
                     return 1;
 
                 //No, create it
-                if (!regPath.CreateInstallPartition())
+                if (!installPath.CreateInstallPartition())
                     return 1;
 
                 // This is the second look for the partition.
                 // If it is not found then return 1
-                if (!regPath.FindInstallPartition())
+                if (!installPath.FindInstallPartition())
                     return 1;
             }
 
             // If we get here, A valid partition has been found
-            regPath.ExecuteInstall();
+            installPath.ExecuteInstall();
 
             return 0;
         }
