@@ -5,7 +5,7 @@ using Xunit;
 namespace Installer.Tests
 {
     //
-    // J1: the dialog Program.Main shows when no target is given
+    // The dialog Program.Main shows when no target is given
     //
     public class DialogTests
     {

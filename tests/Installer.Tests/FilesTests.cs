@@ -4,7 +4,7 @@ using Xunit;
 namespace Installer.Tests
 {
     //
-    // J7: the files each mode installs, from c:\windows\MellaDor\
+    // The files each mode installs, from c:\windows\MellaDor\
     //
     public class FilesTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace Installer.Tests
 {
     //
-    // J9: every message tag the installer asks for has its English text
+    // Every message tag the installer asks for has its English text
     //
     public class MessagesTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace Installer.Tests
 {
     //
-    // J5: creating HP_TOOLS on hard drive 0, and J2/J3: the size it gets
+    // Creating HP_TOOLS on hard drive 0, and the size it gets
     //
     public class PartitionTests
     {

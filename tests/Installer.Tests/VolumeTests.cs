@@ -4,7 +4,7 @@ using Xunit;
 namespace Installer.Tests
 {
     //
-    // J4: an existing HP_TOOLS volume, J6: the USB drive, J8: the EFI system partition
+    // An existing HP_TOOLS volume, the USB drive, the EFI system partition
     //
     public class VolumeTests
     {
